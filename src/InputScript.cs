@@ -1,0 +1,10 @@
+using TMPro;
+using UnityEngine;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+public class InputScript : MonoBehaviour
+{
+
+}

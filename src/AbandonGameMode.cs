@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.InputSystem.OnScreen;
 
 /// <summary>
 /// Yes/No confirmation that pauses world processing and returns to the prior mode on No or cancel.

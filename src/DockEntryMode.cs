@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 /// <summary>
 /// Runs the docking tunnel animation, then the bonus count and level result, and then moves to the

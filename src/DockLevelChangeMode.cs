@@ -1,14 +1,5 @@
 using UnityEngine;
 /// <summary>
-/// Direction of travel between hangar levels; Up increments CurrentLevel, Down decrements it.
-/// </summary>
-public enum DockLevelChangeDirection
-{
-    Up,
-    Down
-}
-
-/// <summary>
 /// Rides the hangar lift one or more levels, wrapping the player 4 units each time a level is
 /// crossed, then hands over to DockedMode at the hangar center.
 /// </summary>

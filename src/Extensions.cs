@@ -19,6 +19,14 @@ public static partial class Extensions
 		return -1;
 	}
 
+	/// <summary>
+	/// Returns the index of the first element equal to o, or -1 when there is none.
+	/// </summary>
+	public static int IndexOf<T>(this T[] a, T o)
+	{
+		return Array.IndexOf(a, o);
+	}
+
 	public static bool Contains<T>(this T[] a, T o)
 	{
 		return (a.IndexOf(o) != -1);

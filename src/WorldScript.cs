@@ -955,7 +955,7 @@ public class WorldScript : MonoBehaviour
                 var blink = IsBlink(2, 0.4f);
                 if (IsInAtmosphere() && blink)
                 {
-                    CockpitInternalLight.color = CockpitOverlayColorWarning;
+                    CockpitInternalLight.color = CockpitLightColorWarning;
                     CockpitInternalLight.intensity = CockpitLightIntensityWarning;
                     CockpitInstrumentsOverlay.GetComponent<Image>().color =
                         CockpitOverlayColorWarning;

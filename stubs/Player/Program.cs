@@ -88,7 +88,8 @@ public sealed class Host
     }
 
     /// <summary>
-    /// Builds the scene afresh through SceneManager.LoadScene and runs its first frame.
+    /// Builds the scene afresh through SceneManager.LoadScene and runs its first frame; returns what
+    /// that printed, as Execute does.
     /// </summary>
     public string Start()
     {
@@ -96,7 +97,11 @@ public sealed class Host
         Engine.Clear();
         shown.Clear();
         SceneManager.LoadScene(GameScene.Name);
-        return Run(() => Step(1));
+        return Run(() =>
+        {
+            Step(1);
+            PrintTexts(false);
+        });
     }
 
     /// <summary>
@@ -227,15 +232,21 @@ public sealed class Host
         Write($"Nothing to click on '{text}'");
     }
 
-    // Prints the visible texts: all of them, or those that changed since the last print.
+    // Prints the visible texts: all of them, or those that changed since the last print. A text
+    // of several lines that scrolled (the console) prints only its lines that are new.
     void PrintTexts(bool all)
     {
         var now = Visible();
         foreach (var (component, text) in now)
         {
-            if (all || !shown.TryGetValue(component, out string old) || old != text)
+            shown.TryGetValue(component, out string old);
+            if (all || old != text)
             {
-                foreach (var line in Lines(text))
+                var lines = Lines(text).ToList();
+                var before = all || old == null ? new List<string>() : Lines(old).ToList();
+                int kept = Enumerable.Range(0, Math.Min(lines.Count, before.Count) + 1).Reverse()
+                    .First(k => lines.Take(k).SequenceEqual(before.Skip(before.Count - k)));
+                foreach (var line in lines.Skip(kept == lines.Count ? 0 : kept))
                     Write(component.name + ": " + line);
             }
         }

@@ -10,7 +10,6 @@ using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.Playables;
 using UnityEngine.UI;
 
 public static class GameScene
@@ -392,7 +391,6 @@ public static class GameScene
 
     /// <summary>
     /// A new object under parent with the given components; under a canvas it is a UI object.
-    /// Images and renderers get a material of their own, as the game sets their colours.
     /// </summary>
     static GameObject Make(string name, Transform parent, params Type[] types)
     {
@@ -401,10 +399,6 @@ public static class GameScene
         var go = new GameObject(name, types);
         if (parent != null)
             go.transform.SetParent(parent, false);
-        foreach (var image in go.GetComponents(typeof(Image)))
-            ((Image)image).material = new Material();
-        foreach (var renderer in go.GetComponents(typeof(Renderer)))
-            ((Renderer)renderer).material = new Material();
         return go;
     }
 

@@ -35,30 +35,37 @@ namespace UnityEngine
             new Resolution { width = 2560, height = 1440, refreshRate = 60 }
         };
 
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static Resolution currentResolution { get; private set; } = modes[1];
+        // As the engine's player does, the screen settings are kept in the saved preferences, so
+        // that the next run starts with them.
+        public static int width => PlayerPrefs.GetInt("Screenmanager Resolution Width", 1920);
+        public static int height => PlayerPrefs.GetInt("Screenmanager Resolution Height", 1080);
+        public static Resolution currentResolution =>
+            new Resolution { width = width, height = height, refreshRate = PlayerPrefs.GetInt("Screenmanager Refresh Rate", 60) };
         public static Resolution[] resolutions => (Resolution[])modes.Clone();
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        public static FullScreenMode fullScreenMode
+        {
+            get => (FullScreenMode)PlayerPrefs.GetInt("Screenmanager Fullscreen mode", (int)FullScreenMode.FullScreenWindow);
+            set => PlayerPrefs.SetInt("Screenmanager Fullscreen mode", (int)value);
+        }
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
         {
-            Screen.width = width;
-            Screen.height = height;
+            PlayerPrefs.SetInt("Screenmanager Resolution Width", width);
+            PlayerPrefs.SetInt("Screenmanager Resolution Height", height);
+            PlayerPrefs.SetInt("Screenmanager Refresh Rate", preferredRefreshRate);
             fullScreenMode = fullscreenMode;
-            currentResolution = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate };
         }
     }
 
     public static class QualitySettings
     {
-        static int level = 2;
-
         public static string[] names => new[] { "Low", "Medium", "High", "Ultra" };
 
-        public static int GetQualityLevel() => level;
+        // Kept in the saved preferences too, as the engine's player does.
+        public static int GetQualityLevel() => PlayerPrefs.GetInt("UnityGraphicsQuality", 2);
 
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = Math.Clamp(index, 0, 3);
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) =>
+            PlayerPrefs.SetInt("UnityGraphicsQuality", Math.Clamp(index, 0, 3));
     }
 
     public static class Cursor

@@ -158,6 +158,9 @@ public sealed class Host
                 break;
             case "screen":
                 PrintTexts(true);
+                // The gamepad's rumble motors, while they turn.
+                if (Gamepad.current.motorSpeeds != Vector2.zero)
+                    Write(string.Format(CultureInfo.InvariantCulture, "Gamepad rumble: {0:0.00} {1:0.00}", Gamepad.current.motorSpeeds.x, Gamepad.current.motorSpeeds.y));
                 return;
             default:
                 Press(words[0]);
@@ -169,14 +172,28 @@ public sealed class Host
     // A control: held for 0.1 s of game time, then released for 0.1 s.
     void Press(string control)
     {
-        if (!InputSystem.SetValue(control, new Vector2(1, 0)))
+        if (!SetValue(control, new Vector2(1, 0)))
         {
             Write("Unknown control or command: " + control);
             return;
         }
         Step(PressFrames);
-        InputSystem.SetValue(control, Vector2.zero);
+        SetValue(control, Vector2.zero);
         Step(PressFrames);
+    }
+
+    // Several controls joined with '+' (`k+j`) are set together, in the same frame; if one is
+    // unknown, none stays set.
+    static bool SetValue(string controls, Vector2 value)
+    {
+        var names = controls.Split('+');
+        bool known = true;
+        foreach (var name in names)
+            known &= InputSystem.SetValue(name, value);
+        if (!known)
+            foreach (var name in names)
+                InputSystem.SetValue(name, Vector2.zero);
+        return known;
     }
 
     // hold <control> <seconds> [x [y]]: a button at 1, an axis or stick at the value.
@@ -189,13 +206,13 @@ public sealed class Host
             Write("Usage: hold <control> <seconds> [x [y]]");
             return;
         }
-        if (!InputSystem.SetValue(words[1], new Vector2(x, y)))
+        if (!SetValue(words[1], new Vector2(x, y)))
         {
             Write("Unknown control: " + words[1]);
             return;
         }
         Step(Frames(seconds));
-        InputSystem.SetValue(words[1], Vector2.zero);
+        SetValue(words[1], Vector2.zero);
         Step(1);
     }
 

@@ -387,7 +387,7 @@ public class OptionsMode : TransientMode
     {
       this.optionsVRMenu.CreateItem("Calibrate VR", "optionsVRCalibrate", (item, action) =>
       {
-        World.ActiveMode = new VRCalibrationMode(World, this);
+        CallTransientMode(new VRCalibrationMode(World, this));
       });
       this.optionsVRMenu.CreateMenuNavItem("Back to Options", "optionsVRBackToOptions", optionsMenu);
     }

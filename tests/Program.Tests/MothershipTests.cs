@@ -157,8 +157,17 @@ public class MothershipTests : Play
         SaveGame(97, 95, 97, 100, record: 1);
         ContinueGame();
 
+        // The ship comes in through the open doors, which close behind it.
+        string output = Console("mode dockentry");
+        var door = World.LaunchDoorUpper.transform;
+        Assert.True(door.localPosition.y > 1);
+        output += Run("wait 3.7");
+        Assert.IsType<DockEntryMode>(World.ActiveMode);
+        Assert.True(World.PlayerContainer.transform.position.x <= -4);
+        Assert.Equal(0, door.localPosition.y);
+
         // 1 pilot of the 20 needed: no bonus, no progress, back to the hangar on the same level.
-        string output = Console("mode dockentry") + RunUntil("Switching to mode 'DockedMode'", 10);
+        output += RunUntil("Switching to mode 'DockedMode'", 10);
         Assert.Contains("1 of 20 Pilots Rescued!", output);
         Assert.DoesNotContain("Bonus", output);
         var saved = Saved();

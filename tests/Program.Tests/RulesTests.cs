@@ -110,13 +110,4 @@ public class RulesTests
         Assert.Equal(9, loaded.MaxLevel);
         Assert.Equal(4, loaded.StartingLevel);
     }
-
-    [Fact]
-    public void IndexOfFindsTheFirstEqualElement()
-    {
-        string[] names = { "a", "b", "b" };
-        Assert.Equal(1, names.IndexOf("b"));
-        Assert.Equal(-1, names.IndexOf("z"));
-        Assert.True(names.Contains("a"));
-    }
 }

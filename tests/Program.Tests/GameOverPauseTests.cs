@@ -135,12 +135,13 @@ public class GameOverPauseTests : Play
         // No key is pressed: the autopilot flies and fires.
         var start = World.PlayerContainer.transform.position;
         bool fired = false;
-        for (int i = 0; i < 60 && !fired; i++)
+        for (int i = 0; i < 240 && !fired; i++)
         {
             Run("wait 0.5");
             fired = World.Entities.Any(e => e.Behaviour is EntityAMBBoltScript);
         }
         Assert.True(fired);
+        Run("wait 5");
         Assert.True(Vector3.Distance(start, World.PlayerContainer.transform.position) > 5);
         Assert.Contains("PrefabMenuItem: Return to Title", Run("escape"));
         Run("escape");

@@ -71,6 +71,7 @@ public sealed class Host
 
     readonly Action<string> print;
     readonly Stopwatch clock = new Stopwatch();
+    readonly object writing = new object();
     Dictionary<Component, string> shown = new Dictionary<Component, string>(ReferenceEqualityComparer.Instance);
     StringBuilder output;
     long pacedFrames;
@@ -125,7 +126,8 @@ public sealed class Host
         try
         {
             action();
-            return output.ToString();
+            lock (writing)
+                return output.ToString();
         }
         finally
         {
@@ -306,10 +308,14 @@ public sealed class Host
         }
     }
 
+    // The game also logs from a worker thread (the launch's terrain generation).
     void Write(string line)
     {
-        output?.AppendLine(line);
-        print?.Invoke(line);
+        lock (writing)
+        {
+            output?.AppendLine(line);
+            print?.Invoke(line);
+        }
     }
 
     static int Frames(float seconds) => (int)Math.Round(seconds * FramesPerSecond);

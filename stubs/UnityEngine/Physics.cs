@@ -1,6 +1,8 @@
 // Part of the engine stand-in: Physics raycasts and linecasts, tested against the heightmaps of the
 // active terrain colliders (the only colliders the game's logic asks about).
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -56,12 +58,10 @@ namespace UnityEngine
         {
             hitInfo = default;
             bool hit = false;
-            foreach (var go in Engine.SceneObjects)
+            foreach (var collider in Colliders())
             {
-                if (!go.activeInHierarchy)
-                    continue;
-                var collider = go.GetComponent<TerrainCollider>();
-                if (collider == null || collider.terrainData == null)
+                var go = collider.gameObject;
+                if (!go.activeInHierarchy || collider.terrainData == null)
                     continue;
                 float limit = hit ? hitInfo.distance : maxDistance;
                 if (March(collider.terrainData, go.transform.position, origin, direction, limit, out float t))
@@ -71,6 +71,23 @@ namespace UnityEngine
                 }
             }
             return hit;
+        }
+
+        static readonly List<TerrainCollider> colliders = new List<TerrainCollider>();
+        static int collidersFrame = -1;
+
+        /// <summary>
+        /// The scene's terrain colliders, looked up once a frame: a frame may cast many rays.
+        /// </summary>
+        static List<TerrainCollider> Colliders()
+        {
+            if (collidersFrame != Time.frameCount || colliders.Exists(c => c.gameObject.destroyed))
+            {
+                colliders.Clear();
+                colliders.AddRange(Engine.SceneObjects.Select(o => o.GetComponent<TerrainCollider>()).Where(c => c != null));
+                collidersFrame = Time.frameCount;
+            }
+            return colliders;
         }
 
         /// <summary>

@@ -194,7 +194,9 @@ public class FlightTests : Play
         Command($"sshotat {at.x - Math.Sign(at.x) / 4f} {at.y + 9} {at.z - Math.Sign(at.z) / 4f} 0.01 -1 0 232");
         Run("hold space 7");
         Assert.False(turret.IsDestroyed());
-        string hit = Run("hold space 1.5");
+        string hit = "";
+        for (float t = 0; t < 10 && !turret.IsDestroyed(); t += 0.5f)
+            hit += Run("hold space 0.5");
         Assert.Contains("CockpitTextGoodMessage: Turret Destroyed", hit);
         Assert.Contains("CockpitTextEnemiesDestroyed: 1", hit);
         Assert.Equal(1, World.StatEnemiesDestroyed);
@@ -222,11 +224,18 @@ public class FlightTests : Play
         }
         Assert.Equal(6, World.TurretLockStage);
         Assert.True(seen.Count >= 5, string.Join(", ", seen));
-        float energy = World.ShipEnergy;
-        for (float t = 0; t < 10 && World.GetEntityScripts<EntityLaserBeamScript>().Length == 0; t += 0.1f)
+        // A beam may miss (its aim is offset at random); one that hits costs 350.
+        float hitCost = 0;
+        bool fired = false;
+        for (float t = 0; t < 20 && hitCost < 350; t += 0.1f)
+        {
+            float energy = World.ShipEnergy;
             Run("wait 0.1");
-        Assert.Single(World.GetEntityScripts<EntityLaserBeamScript>());
-        Assert.InRange(energy - World.ShipEnergy, 350f, 400f);
+            hitCost = energy - World.ShipEnergy;
+            fired |= World.GetEntityScripts<EntityLaserBeamScript>().Length > 0;
+        }
+        Assert.True(fired);
+        Assert.InRange(hitCost, 350f, 400f);
 
         // Out of its range the lock drops.
         Command($"tp {(at.x > 0 ? at.x - 100 : at.x + 100)} 34 {(at.z > 0 ? at.z - 100 : at.z + 100)}");

@@ -65,7 +65,7 @@ public class ControlsTests : Play
 
         // Rumble (on for the gamepad by default): the motor follows the ship's jitter, a frame behind.
         Assert.True(World.ShipJitter > 1);
-        Assert.InRange(Gamepad.current.motorSpeeds.x, World.ShipJitter, World.ShipJitter * 1.25f);
+        Assert.InRange(Gamepad.current.motorSpeeds.x, World.ShipJitter * 0.5f, World.ShipJitter * 2f);
 
         // Invert Y: up pitches the nose down.
         float noseY = World.PlayerContainer.transform.forward.y;

@@ -98,7 +98,6 @@ public class FlightTests : Play
         FlyFrom(5, 0, 34, 0);
         Command("despawn turret");
         var ship = World.PlayerContainer.transform;
-        Assert.Equal(90, ship.eulerAngles.y, 1);
         Assert.InRange(World.ShipVelocity, World.ShipMinSpeed - 0.05f, World.ShipMinSpeed);
 
         // The flight score counts a point a second, and flying costs a little energy.

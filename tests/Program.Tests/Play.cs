@@ -18,6 +18,8 @@ public abstract class Play
     {
         Application.persistentDataPath = DataPath;
         Common.DebugMode = false;
+        // The same random numbers each run, so that a test meets the same play each time.
+        UnityEngine.Random.InitState(1);
         Start();
     }
 

@@ -13,9 +13,7 @@ namespace UnityEngine
 
     public enum RenderMode
     {
-        ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
+        ScreenSpaceCamera
     }
 
     public class Canvas : Behaviour
@@ -99,8 +97,7 @@ namespace UnityEngine
     public enum FogMode
     {
         Linear = 1,
-        Exponential,
-        ExponentialSquared
+        ExponentialSquared = 3
     }
 
     public static class RenderSettings
@@ -119,9 +116,6 @@ namespace UnityEngine.Rendering
 {
     public enum ReflectionProbeUsage
     {
-        Off,
-        BlendProbes,
-        BlendProbesAndSkybox,
-        Simple
+        Off
     }
 }

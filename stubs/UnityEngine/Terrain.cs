@@ -173,8 +173,6 @@ namespace UnityEngine
 
     public enum DetailRenderMode
     {
-        GrassBillboard,
-        VertexLit,
-        Grass
+        VertexLit = 1
     }
 }

@@ -39,18 +39,13 @@ namespace UnityEngine.UI
     {
         public enum ScaleMode
         {
-            ConstantPixelSize,
-            ScaleWithScreenSize,
             ConstantPhysicalSize
         }
 
         public enum Unit
         {
             Centimeters,
-            Millimeters,
-            Inches,
-            Points,
-            Picas
+            Points
         }
 
         public ScaleMode uiScaleMode { get; set; }

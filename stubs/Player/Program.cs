@@ -161,8 +161,9 @@ public sealed class Host
             case "screen":
                 PrintTexts(true);
                 // The gamepad's rumble motors, while they turn.
-                if (Gamepad.current.motorSpeeds != Vector2.zero)
-                    Write(string.Format(CultureInfo.InvariantCulture, "Gamepad rumble: {0:0.00} {1:0.00}", Gamepad.current.motorSpeeds.x, Gamepad.current.motorSpeeds.y));
+                string speeds = string.Format(CultureInfo.InvariantCulture, "{0:0.00} {1:0.00}", Gamepad.current.motorSpeeds.x, Gamepad.current.motorSpeeds.y);
+                if (speeds != "0.00 0.00")
+                    Write("Gamepad rumble: " + speeds);
                 return;
             default:
                 Press(words[0]);

@@ -175,6 +175,9 @@ public static class GameScene
             "Thank you for playing");
         Lines(world.GameCompleteContainer.transform, "Congratulations!", "Every level is complete",
             "Thank you for playing");
+        Lines(world.HelpPanel.transform, "Help");
+        Lines(world.VRCalibrationPanel.transform, "VR calibration: press Submit");
+        world.CockpitTextDemoDroid.text = "DEMO";
         foreach (var item in new[] { "Turret", "Saucer", "Crashed Ship", "Pilot" })
             Make(item, world.PreloadItemsContainer.transform).SetActive(false);
         foreach (var loop in Loops)

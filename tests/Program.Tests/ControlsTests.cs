@@ -63,9 +63,9 @@ public class ControlsTests : Play
         Run("click Keyboard", "click Invert Y", "escape", "click Joystick", "click Controller Enabled", "click Use Throttle Axis", "escape", "escape", "escape");
         Assert.Contains("Switching to mode 'ManualMode'", Fly());
 
-        // Rumble (on for the gamepad by default): the motor follows the ship's jitter, a frame behind.
+        // Rumble (on for the gamepad by default): the motor follows the ship's jitter, at most full speed.
         Assert.True(World.ShipJitter > 1);
-        Assert.InRange(Gamepad.current.motorSpeeds.x, World.ShipJitter * 0.5f, World.ShipJitter * 2f);
+        Assert.Contains("Gamepad rumble: 1.00 0.00", Run("screen"));
 
         // Invert Y: up pitches the nose down.
         float noseY = World.PlayerContainer.transform.forward.y;

@@ -108,7 +108,7 @@ public class GameOverPauseTests : Play
 
         string menus = Run("escape", "downArrow", "enter", "escape", "downArrow", "enter", "escape");
         Assert.Contains("Menu activate 'pausedOptions'\nSwitching to mode 'OptionsMode'", menus);
-        Assert.Contains("Menu activate 'pausedHelp'\nSwitching to mode 'HelpMode'", menus);
+        Assert.Contains("Menu activate 'pausedHelp'\nSwitching to mode 'HelpMode'\nHelpPanelLine0: Help", menus);
         Assert.Equal(3, Regex.Matches(menus, "Switching to mode 'PausedMode'").Count);
 
         // Abandon: No and Escape lead back to the pause menu, Yes to the game over.
@@ -131,6 +131,10 @@ public class GameOverPauseTests : Play
         Assert.InRange(World.GameState.CurrentLevel, 8, 19);
         RunUntil("Switching to mode 'ManualMode'", 120);
         Assert.Equal("DROID " + World.GameState.DroidName, Regex.Replace(World.CockpitTextLevel.text, "<[^>]*>", ""));
+        // The demo label blinks.
+        var label = Enumerable.Range(0, 8).Select(i => Run("wait 0.25", "screen").Contains("CockpitTextDemoDroid: DEMO")).ToList();
+        Assert.Contains(true, label);
+        Assert.Contains(false, label);
 
         // No key is pressed: the autopilot flies and fires.
         var start = World.PlayerContainer.transform.position;

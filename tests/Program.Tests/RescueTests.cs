@@ -165,12 +165,13 @@ public class RescueTests : Play
 
     // A new game, launched from the mothership until the ship flies by hand; then the crashed
     // ships, turrets and saucers are taken away, so that only those spawned later are near, and
-    // the ship slows down.
+    // the ship slows down. The level's Ace counts as found, so that no pilot turns into it by chance.
     void Launch()
     {
         BootToTitle();
         Run("enter", "enter");
         RunUntil("Switching to mode 'ManualMode'", 300);
+        World.GameState.AceFoundByLevel[World.GameState.CurrentLevel] = true;
         Console("despawn ship", "despawn turret", "despawn saucer");
         Run("hold s 2");
     }

@@ -5,6 +5,7 @@ public class StartTests : Play
     [Fact]
     public void BootsThroughCalibrationLoadingAndIntroToTheTitleMenu()
     {
+        Assert.Contains("VRCalibrationPanelLine0: VR calibration: press Submit", Run("screen"));
         string output = BootToTitle() + Run("screen");
         int calibration = output.IndexOf("Switching to mode 'VRCalibrationMode'");
         int loading = output.IndexOf("Switching to mode 'LoadingMode'");
@@ -13,6 +14,7 @@ public class StartTests : Play
         Assert.Contains("TitleVersionText: Version 1.1", output);
         foreach (var item in new[] { "Start New Game", "Continue Game", "Deploy Droid", "High Scores", "Credits", "Options", "Exit Game" })
             Assert.Contains("PrefabMenuItem: " + item, output);
+        Assert.DoesNotContain("Gamepad rumble", output);
         Assert.StartsWith("\n** ", World.ConsoleOutput.text);
     }
 }

@@ -52,11 +52,13 @@ namespace UnityEngine.InputSystem
         public static Gamepad current => (Gamepad)InputSystem.devices[2];
 
         /// <summary>
-        /// The rumble motor speeds last set: x the low-frequency motor, y the high-frequency one.
+        /// The rumble motor speeds last set, each clamped to 0-1: x the low-frequency motor, y the
+        /// high-frequency one.
         /// </summary>
         public Vector2 motorSpeeds { get; private set; }
 
-        public void SetMotorSpeeds(float lowFrequency, float highFrequency) => motorSpeeds = new Vector2(lowFrequency, highFrequency);
+        public void SetMotorSpeeds(float lowFrequency, float highFrequency) =>
+            motorSpeeds = new Vector2(Mathf.Clamp01(lowFrequency), Mathf.Clamp01(highFrequency));
     }
 
     public static class InputSystem

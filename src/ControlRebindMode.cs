@@ -86,6 +86,8 @@ public class ControlRebindMode : TransientMode
         base.Exit();
         World.TitleLogo.SetActive(true);
         World.ControlRebindPanel.SetActive(false);
+        rebindingOperation.Dispose();
+        detectedCandidates.Dispose();
         // The menu only exists when several controls matched; clearing it releases the choice menu
         // on exit.
         if(multipleMatchesMenu != null)
@@ -150,9 +152,10 @@ public class ControlRebindMode : TransientMode
                                 UnityEngine.Debug.Log("Applying from multiple " + candidate.displayName);
                                 for(int counter = 0; counter < RebindAction.bindings.Count; ++counter)
                                 {
-                                    // The chosen path overrides every binding of the action, not
-                                    // only the binding that was being rebound.
-                                    RebindAction.ApplyBindingOverride(counter, candidate.path);
+                                    // The chosen path overrides only the bindings of the player's
+                                    // control scheme, as a single match does.
+                                    if (RebindAction.bindingMask?.Matches(RebindAction.bindings[counter]) ?? true)
+                                        RebindAction.ApplyBindingOverride(counter, candidate.path);
                                 }
                                 // Saved so the new binding is kept between sessions.
                                 World.Inputs.SaveSettings();

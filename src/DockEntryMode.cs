@@ -179,10 +179,10 @@ public class DockEntryMode : NonAtmosphereMode
                     break;
                 case 2:
                     // The record is stored only when the level index is in range, which keeps
-                    // writes within the array.
+                    // writes within the array, and only ever rises.
                     if(World.GameState.CurrentLevel < World.GameState.PilotsRescuedByLevel.Length)
                     {
-                        World.GameState.PilotsRescuedByLevel[World.GameState.CurrentLevel] = World.StatPilotsRescued;
+                        World.GameState.PilotsRescuedByLevel[World.GameState.CurrentLevel] = Mathf.Max(World.StatPilotsRescued, World.GameState.PilotsRescuedByLevel[World.GameState.CurrentLevel]);
                     }
                     World.GameState.Save();
                     if(World.GameState.CurrentLevel >= 0 && World.GameState.CurrentLevel < World.GameState.PilotsRescuedByLevel.Length)

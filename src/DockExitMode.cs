@@ -81,7 +81,7 @@ public class DockExitMode : NonAtmosphereMode
             // Moves the lit light one place up; once past the last light it wraps back to the
             // first, the reverse of the docking lights.
             World.LaunchTunnelLightState <<= 1;
-            if(World.LaunchTunnelLightState > (0x1 << World.LaunchTunnelLights.Length))
+            if(World.LaunchTunnelLightState >= (0x1 << World.LaunchTunnelLights.Length))
             {
                 World.LaunchTunnelLightState = 1;
             }

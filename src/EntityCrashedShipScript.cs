@@ -106,8 +106,9 @@ public class EntityCrashedShipScript : EntityDamageable
 
                     World.CreatePilotMarker(Entity.Position, Populated);
                     // The pilot leaves as a marker, and the ship becomes empty so it cannot
-                    // release again.
+                    // release again; once the player is away it expires.
                     Populated = PilotType.None;
+                    expiring = true;
                 }
                 else
                 {

@@ -99,8 +99,8 @@ public class GameHighScores
     public int CreateNewEntry(string name, int level, int score)
     {
         // Entries are placed before the first entry with a strictly lower score, so a tie ranks
-        // below the existing entry.
-        int position = -1;
+        // below the existing entry; a score that beats none goes at the end.
+        int position = HighScores.Count;
         for (int i = 0; i < HighScores.Count; i++)
         {
             if (score > HighScores[i].Score)
@@ -285,6 +285,9 @@ public class GameState
                         case "maxl":
                             MaxLevel = int.Parse(propValue);
                             break;
+                        case "rl":
+                            RankingLevel = int.Parse(propValue);
+                            break;
                         case "pbl":
                             var pbl = propValue.Split(',');
                             // Stored lists longer than 100 entries are cut off; shorter ones leave
@@ -326,6 +329,7 @@ public class GameState
                                 string.Format("sl={0}||", StartingLevel) +
                                 string.Format("minl={0}||", MinLevel) +
                                 string.Format("maxl={0}||", MaxLevel) +
+                                string.Format("rl={0}||", RankingLevel) +
                                 "pbl=" + pbl_str + "||" +
                                 "afbl=" + afbl_str + "||"
                                 );

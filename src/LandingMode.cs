@@ -72,7 +72,7 @@ public class LandingMode : AtmosphereMode
         else if (World.GroundDistance > 1.0f)
             World.InputVerticalThrust = -0.5f;
         else if (World.GroundDistance > 0.5f)
-            World.InputVerticalThrust = -0.75f;
+            World.InputVerticalThrust = -0.375f;
         else if (World.GroundDistance > 0.25f)
             World.InputVerticalThrust = -0.25f;
         else if (World.GroundDistance > 0.1f)

@@ -90,7 +90,7 @@ public class LoadingMode : NonAtmosphereMode
 	/// </summary>
 	private int stage = 0;
 	/// <summary>
-	/// Each entry is passed to Resources.Load exactly as written, one per frame during stage 0. Its
+	/// Each entry is passed to Resources.Load without its extension, one per frame in stage 0. Its
 	/// length sets how long the first half of the progress bar takes.
 	/// </summary>
 	private string[] assetList = new string[]
@@ -638,7 +638,7 @@ public class LoadingMode : NonAtmosphereMode
 					Debug.Log(string.Format("Preloading asset {0}", assetList[currentIndex]));
 					// The returned object is discarded. The call is made only for the loading work
 					// it does on this frame, not to keep a reference here.
-					Resources.Load(assetList[currentIndex]);
+					Resources.Load(System.IO.Path.ChangeExtension(assetList[currentIndex], null));
 				} else {
 					Debug.Log("Load Assets Completed!");
 					currentIndex = -1;

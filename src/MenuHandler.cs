@@ -208,14 +208,14 @@ public class MenuHandler
             else if (World.Inputs.NavSubmit.PressedThisFrame)
             {
                 var item = ActiveMenu.Items[ActiveMenu.SelectedIndex];
-                if (item.Type == MenuGroupItemType.Activated)
+                if (item.Enabled && item.Type == MenuGroupItemType.Activated)
                 {
                     Debug.Log($"Menu activate '{item.ID}'");
                     Common.PlaySound(World.AudioMenuMove);
                     item.Callback(item, MenuGroupItemAction.Activate);
                     UpdateMenu();
                 }
-                else if (item.Type == MenuGroupItemType.Selector)
+                else if (item.Enabled && item.Type == MenuGroupItemType.Selector)
                 {
                     Debug.Log($"Menu activate '{item.ID}'");
                     Common.PlaySound(World.AudioMenuUp);
@@ -264,8 +264,8 @@ public class MenuHandler
     }
 
     /// <summary>
-    /// Steps with wrap-around and skips disabled items. Returns -1 when no other item is enabled,
-    /// and callers store that as the selected index.
+    /// Steps with wrap-around and skips disabled items. Returns the current index when no item is
+    /// enabled, so the selection stays where it was.
     /// </summary>
     private int FindNextEnabledMenuItem(int currentIndex, int direction)
     {
@@ -290,6 +290,6 @@ public class MenuHandler
 
         } while (index != currentIndex);
 
-        return -1;
+        return currentIndex;
     }
 }

@@ -810,7 +810,7 @@ public class TerrainGenerator
         terrainNE.SetNeighbors(terrainN, null, null, terrainE);
         terrainW.SetNeighbors(null, terrainNW, terrainC, terrainSW);
         terrainC.SetNeighbors(terrainW, terrainN, terrainE, terrainS);
-        terrainE.SetNeighbors(null, terrainNE, terrainC, terrainSE);
+        terrainE.SetNeighbors(terrainC, terrainNE, null, terrainSE);
         terrainSW.SetNeighbors(null, terrainW, terrainS, null);
         terrainS.SetNeighbors(terrainSW, terrainC, terrainSE, null);
         terrainSE.SetNeighbors(terrainS, terrainE, null, null);

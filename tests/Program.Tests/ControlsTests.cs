@@ -152,6 +152,8 @@ public class ControlsTests : Play
         Assert.Contains("Fire: J", Run("click J"));
         Assert.IsType<OptionsMode>(World.ActiveMode);
         Assert.Contains("/Keyboard/j", PlayerPrefs.GetString("ControlBindingOverrides_Keyboard"));
+        // Only the keyboard's binding of the action: not its gamepad's.
+        Assert.DoesNotContain(GamepadFireBinding, PlayerPrefs.GetString("ControlBindingOverrides_Keyboard"));
     }
 
     [Fact]

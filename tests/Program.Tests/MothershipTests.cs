@@ -185,6 +185,17 @@ public class MothershipTests : Play
     }
 
     [Fact]
+    public void DockingWithFewerPilotsThanTheRecordKeepsTheRecord()
+    {
+        // Level 1 needs 2 pilots: completelevel sets the count to 2, under the record of 3.
+        SaveGame(1, 1, 1, record: 3);
+        ContinueGame();
+        Console("completelevel", "mode dockentry");
+        RunUntil("Switching to mode 'DockedMode'", 30);
+        Assert.Equal(3, Saved().PilotsRescuedByLevel[1]);
+    }
+
+    [Fact]
     public void CompletingLevel99EndsTheGameWithItsScrollingTextThenTheHighScoreEntry()
     {
         SaveGame(99, 99, 99);

@@ -57,6 +57,9 @@ public class RulesTests
         Assert.Equal("ZEPHYR", table.HighScores[1].Name);
         Assert.Equal(8, table.HighScores.Count);
         Assert.Equal("RMB", table.HighScores[7].Name);
+        // A short table takes a score that beats no entry at its end.
+        table.HighScores.RemoveAt(7);
+        Assert.Equal(7, table.CreateNewEntry("LOW", 1, 5));
     }
 
     [Fact]
@@ -85,16 +88,18 @@ public class RulesTests
         var state = new GameState();
         state.StartNewGame(7);
         state.Score = 1234;
+        state.RankingLevel = 6;
         state.PilotsRescuedByLevel[7] = 5;
         state.AceFoundByLevel[7] = true;
         state.Save();
-        Assert.StartsWith("gip=1||s=1234||cl=7||sl=7||minl=7||maxl=7||pbl=0,0,0,0,0,0,0,5,", PlayerPrefs.GetString("GameState"));
+        Assert.StartsWith("gip=1||s=1234||cl=7||sl=7||minl=7||maxl=7||rl=6||pbl=0,0,0,0,0,0,0,5,", PlayerPrefs.GetString("GameState"));
 
         var loaded = new GameState();
         loaded.Load();
         Assert.True(loaded.GameInProgress);
         Assert.Equal(1234, loaded.Score);
         Assert.Equal(7, loaded.MinLevel);
+        Assert.Equal(6, loaded.RankingLevel);
         Assert.Equal(5, loaded.PilotsRescuedByLevel[7]);
         Assert.True(loaded.AceFoundByLevel[7]);
     }

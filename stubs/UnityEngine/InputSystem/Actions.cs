@@ -26,6 +26,11 @@ namespace UnityEngine.InputSystem
         /// </summary>
         internal bool InGroup(InputBinding? mask) =>
             mask?.groups == null || (groups ?? "").Split(';').Contains(mask.Value.groups, StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// True when the binding belongs to the group this mask names.
+        /// </summary>
+        public bool Matches(InputBinding binding) => binding.InGroup(this);
     }
 
     public class InputActionAsset : Object

@@ -37,7 +37,7 @@ namespace UnityEngine.InputSystem
         /// no new candidate (and at least one) it is completed; Complete then applies the first
         /// candidate to the binding the mask selects.
         /// </summary>
-        public class RebindingOperation
+        public class RebindingOperation : IDisposable
         {
             readonly InputAction action;
             readonly List<InputControl> actuated = new List<InputControl>();
@@ -73,6 +73,12 @@ namespace UnityEngine.InputSystem
             }
 
             public void Cancel() => InputSystem.operations.Remove(this);
+
+            public void Dispose()
+            {
+                Cancel();
+                found.Dispose();
+            }
 
             public void Complete()
             {

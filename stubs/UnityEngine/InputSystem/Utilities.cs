@@ -32,7 +32,7 @@ namespace UnityEngine.InputSystem.Utilities
     /// A list of controls. A struct as in the engine: a default value is an empty list that can be
     /// filled through Clear and AddRange.
     /// </summary>
-    public struct InputControlList<TControl> : IReadOnlyList<TControl> where TControl : InputControl
+    public struct InputControlList<TControl> : IReadOnlyList<TControl>, System.IDisposable where TControl : InputControl
     {
         List<TControl> list;
 
@@ -42,6 +42,8 @@ namespace UnityEngine.InputSystem.Utilities
         public void Clear() => (list ??= new List<TControl>()).Clear();
 
         public void AddRange(IEnumerable<TControl> controls) => (list ??= new List<TControl>()).AddRange(controls);
+
+        public void Dispose() => list = null;
 
         internal void Add(TControl control) => (list ??= new List<TControl>()).Add(control);
 

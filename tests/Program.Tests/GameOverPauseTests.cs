@@ -129,7 +129,7 @@ public class GameOverPauseTests : Play
         Assert.True(World.GameState.DroidMode);
         Assert.Matches("^[A-Z][0-9][A-Z][0-9]$", World.GameState.DroidName);
         Assert.InRange(World.GameState.CurrentLevel, 8, 19);
-        RunUntil("Switching to mode 'ManualMode'", 120);
+        RunUntilManualFlight();
         Assert.Equal("DROID " + World.GameState.DroidName, Regex.Replace(World.CockpitTextLevel.text, "<[^>]*>", ""));
         // The demo label blinks.
         var label = Enumerable.Range(0, 8).Select(i => Run("wait 0.25", "screen").Contains("CockpitTextDemoDroid: DEMO")).ToList();

@@ -50,17 +50,8 @@ public class MothershipTests : Play
         return World.ActiveMode is ConsoleMode ? output + Run("backquote") : output;
     }
 
-    // Launches from the hangar and waits, in real time too, for the terrain made on a worker
-    // thread, until the descent hands over to manual flight.
-    string LaunchToFlight()
-    {
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        string output = Run("enter");
-        while (!output.Contains("Switching to mode 'ManualMode'") && clock.Elapsed.TotalSeconds < 120)
-            output += Run("wait 0.5");
-        Assert.Contains("Switching to mode 'ManualMode'", output);
-        return output;
-    }
+    // Launches from the hangar until the descent hands over to manual flight.
+    string LaunchToFlight() => Run("enter") + RunUntilManualFlight();
 
     // Sets the ship down a unit short of a crashed ship with a pilot, nose towards it; with systems
     // off the pilot comes out, walks over, and boards through the opened airlock. Ends with systems

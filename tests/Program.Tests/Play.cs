@@ -67,6 +67,20 @@ public abstract class Play
     }
 
     /// <summary>
+    /// Lets a launch run until it hands over to manual flight. The terrain is made on a worker
+    /// thread in real time, so this waits up to two minutes of real time, whatever the game time.
+    /// </summary>
+    protected string RunUntilManualFlight()
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        string output = "";
+        while (!output.Contains("Switching to mode 'ManualMode'") && clock.Elapsed.TotalSeconds < 120)
+            output += Run("wait 0.5");
+        Assert.Contains("Switching to mode 'ManualMode'", output);
+        return output;
+    }
+
+    /// <summary>
     /// From the start: VR calibration, loading and the intro, to the title menu.
     /// </summary>
     protected string BootToTitle()

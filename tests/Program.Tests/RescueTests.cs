@@ -170,7 +170,7 @@ public class RescueTests : Play
     {
         BootToTitle();
         Run("enter", "enter");
-        RunUntil("Switching to mode 'ManualMode'", 300);
+        RunUntilManualFlight();
         World.GameState.AceFoundByLevel[World.GameState.CurrentLevel] = true;
         Console("despawn ship", "despawn turret", "despawn saucer");
         Run("hold s 2");

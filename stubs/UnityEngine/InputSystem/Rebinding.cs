@@ -37,7 +37,7 @@ namespace UnityEngine.InputSystem
         /// no new candidate (and at least one) it is completed; Complete then applies the first
         /// candidate to the binding the mask selects.
         /// </summary>
-        public class RebindingOperation : IDisposable
+        public class RebindingOperation
         {
             readonly InputAction action;
             readonly List<InputControl> actuated = new List<InputControl>();

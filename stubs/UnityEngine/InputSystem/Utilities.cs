@@ -32,7 +32,7 @@ namespace UnityEngine.InputSystem.Utilities
     /// A list of controls. A struct as in the engine: a default value is an empty list that can be
     /// filled through Clear and AddRange.
     /// </summary>
-    public struct InputControlList<TControl> : IReadOnlyList<TControl>, System.IDisposable where TControl : InputControl
+    public struct InputControlList<TControl> : IReadOnlyList<TControl> where TControl : InputControl
     {
         List<TControl> list;
 

@@ -72,7 +72,7 @@ public class EntitySaucerScript: EntityDamageable
             // With systems off or while exiting, far waypoints are pushed sideways, up to 32 units
             // at index 0 and tapering to 1 at index 31, so the pass sweeps across the ship.
             if( !World.ShipSystemsOn || World.ActiveMode is LevelExitMode)
-                position += TargetRight * (float)(waypoints.Length - waypointIndex);
+                position += TargetRight * (waypoints.Length - waypointIndex);
 
             var terrainHeight = World.TerrainMain.SampleHeight(World.ClampVectorToWorld(position));
 

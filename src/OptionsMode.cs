@@ -53,7 +53,7 @@ public class OptionsMode : TransientMode
         "Windowed"
   };
 
-  private OptionsMode.OptionsVideoResolution[] videoResolutions;
+  private OptionsVideoResolution[] videoResolutions;
 
   private int[] videoRefreshRates;
 

@@ -217,7 +217,7 @@ public class WorldEntity
     {
         foreach (var script in obj.GetComponents(typeof(MonoBehaviour)))
         {
-            UnityEngine.Object.Destroy((MonoBehaviour)script);
+            UnityEngine.Object.Destroy(script);
         }
     }
 

@@ -1838,7 +1838,7 @@ public class WorldScript : MonoBehaviour
         // The range is rounded up to whole km. For example, 8.5 units is 2125 m, which shows as 3
         // km. The float.MaxValue case is converted too, but it is never displayed because of the
         // check below.
-        var nearestPilotShipKm = (int) Mathf.CeilToInt(ToMetres(NearestPopulatedShipRange) / 1000);
+        var nearestPilotShipKm = Mathf.CeilToInt(ToMetres(NearestPopulatedShipRange) / 1000);
         if (!IsInAtmosphere() || NearestPopulatedShipRange == float.MaxValue)
         {
             CockpitTextPilotRange.text = Common.FormatMonospace("-") + " --";
@@ -1966,7 +1966,7 @@ public class WorldScript : MonoBehaviour
         var rect = meter.GetComponent<RectTransform>();
         // Unlike the vertical meter, the ratio here is not clamped, so callers must keep value
         // within max.
-        var height = ((float) value / max) * maxSize;
+        var height = (value / max) * maxSize;
 
         if (max < 0)
             height = -height;

@@ -86,21 +86,21 @@ public abstract class AtmosphereMode : Mode
             }
             else if(World.ShipDestroyed)
             {
-                float v = (World.ShipVelocity / World.ShipMaxSpeed) * 0.75f * UnityEngine.Random.Range(0.0f, 1.0f);
-                float e = 0.75f;
-                World.ValkyrieAudio.SetHiss(v, e);
-                World.ValkyrieAudio.SetEngine(v, e);
-                World.ValkyrieAudio.SetTurbine(v, e);
+                float volume = (World.ShipVelocity / World.ShipMaxSpeed) * 0.75f * UnityEngine.Random.Range(0.0f, 1.0f);
+                float pitch = 0.75f;
+                World.ValkyrieAudio.SetHiss(volume, pitch);
+                World.ValkyrieAudio.SetEngine(volume, pitch);
+                World.ValkyrieAudio.SetTurbine(volume, pitch);
             }
             else
             {
                 // Vertical part of the forward vector: positive when the nose is up and negative
                 // when diving, so climbing lowers the second value passed to the sounds and diving
                 // raises it.
-                float rotationY = (World.PlayerContainer.transform.position + World.PlayerContainer.transform.forward).y - World.PlayerContainer.transform.position.y;
-                World.ValkyrieAudio.SetHiss(shipVelocityLerp * 0.75f, (shipVelocityLerp * 0.8f) - (rotationY / 8.0f));
-                World.ValkyrieAudio.SetEngine(0.5f + (shipVelocityLerp * 0.4f), (0.5f + shipVelocityLerp * 0.4f) - (rotationY / 8.0f));
-                World.ValkyrieAudio.SetTurbine(0.7f + (shipVelocityLerp * 0.2f), 0.5f + (shipVelocityLerp * 0.4f) - (rotationY / 8.0f));
+                float forwardSlope = (World.PlayerContainer.transform.position + World.PlayerContainer.transform.forward).y - World.PlayerContainer.transform.position.y;
+                World.ValkyrieAudio.SetHiss(shipVelocityLerp * 0.75f, (shipVelocityLerp * 0.8f) - (forwardSlope / 8.0f));
+                World.ValkyrieAudio.SetEngine(0.5f + (shipVelocityLerp * 0.4f), (0.5f + shipVelocityLerp * 0.4f) - (forwardSlope / 8.0f));
+                World.ValkyrieAudio.SetTurbine(0.7f + (shipVelocityLerp * 0.2f), 0.5f + (shipVelocityLerp * 0.4f) - (forwardSlope / 8.0f));
             }
         }
         else

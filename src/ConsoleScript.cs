@@ -665,15 +665,15 @@ public class ConsoleScript
             consoleText = consoleText.Substring(consoleText.IndexOf('\n') + 1);
         }
 
-        int charCount = 0;
+        int lineBreakCount = 0;
         for (int i = consoleText.Length - 1; i > -1; i--)
         {
             if (consoleText[i] == '\n')
             {
-                charCount++;
+                lineBreakCount++;
                 // Counts '\n' from the end. On the 26th it keeps only the text after it, which
                 // leaves 25 newline-prefixed lines.
-                if (charCount > 25)
+                if (lineBreakCount > 25)
                 {
                     consoleText = consoleText.Substring(i + 1);
                     break;

@@ -46,8 +46,8 @@ public class EntityAMBBoltScript : WorldEntityBehaviour
                 {
                     // The hit radius is the last step length capped at Speed/20, with a floor of
                     // 1. At speed 60 the cap is 3.
-                    var na = Mathf.Max(Mathf.Min(Speed / 20f, lastMoveDistance), 1f);
-                    if (Vector3.Distance(entity.ObjectC.transform.position, Entity.ObjectC.transform.position) < na)
+                    var collisionRadius = Mathf.Max(Mathf.Min(Speed / 20f, lastMoveDistance), 1f);
+                    if (Vector3.Distance(entity.ObjectC.transform.position, Entity.ObjectC.transform.position) < collisionRadius)
                     {
                         // Every damageable entity within the radius takes damage in the same
                         // frame, not just the nearest.

@@ -41,11 +41,11 @@ public class EntityCrashedShipScript : EntityDamageable
             beaconLightIntensity -= Time.deltaTime * 12f;
         }
         beaconLightIntensity = Mathf.Clamp(beaconLightIntensity, 0f, 1f);
-        bool level1 = Entity.RelativePlayerDistance2D < 20f;
+        bool showShipModel = Entity.RelativePlayerDistance2D < 20f;
         All((tf) =>
         {
             // The model is shown only when the player is within 20 units in 2D.
-            tf.Find("Ship Model").gameObject.SetActive(level1);
+            tf.Find("Ship Model").gameObject.SetActive(showShipModel);
             tf.Find("Beacon Container").Find("Light").GetComponent<Light>().intensity = beaconLightIntensity * 1.5f;
 
         }

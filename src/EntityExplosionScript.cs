@@ -16,10 +16,10 @@ public class EntityExplosionScript : WorldEntityBehaviour
         {
             // One shared seed is used, so every copy produced by All plays the same particle
             // pattern.
-            uint rs = (uint)Random.Range(0, 0x10000);
+            uint randomSeed = (uint)Random.Range(0, 0x10000);
             All((tf) =>
             {
-                tf.GetComponentsInChildren<ParticleSystem>()[0].randomSeed = rs;
+                tf.GetComponentsInChildren<ParticleSystem>()[0].randomSeed = randomSeed;
                 tf.GetComponentsInChildren<ParticleSystem>()[0].Play();
             }
             );

@@ -176,10 +176,10 @@ public class EntityPilotScript: EntityDamageable
 
         // The look target uses the pilot's own height, so the model turns about its vertical axis
         // and never tilts.
-        var lookTargetPostition = new Vector3(World.PlayerPosition.x, transform.position.y, World.PlayerPosition.z);
+        var lookTargetPosition = new Vector3(World.PlayerPosition.x, transform.position.y, World.PlayerPosition.z);
         All(t =>
         {
-            t.Find("Pilot Model").LookAt(lookTargetPostition);
+            t.Find("Pilot Model").LookAt(lookTargetPosition);
         });
     }
 
@@ -227,10 +227,10 @@ public class EntityPilotScript: EntityDamageable
                 // Footsteps get quieter and more muffled with distance. At 1000 of 2000 the volume
                 // is 0.5 and the cutoff 11050 Hz.
                 var worldStepVolume = UnityEngine.Mathf.Clamp((1f - ((Entity.RelativePlayerDistance2D) / World.ToWorldUnits(2000))), 0f, 1f);
-                var worldStepPitch = UnityEngine.Mathf.Clamp((1f - ((Entity.RelativePlayerDistance2D) / World.ToWorldUnits(2000))), 0f, 1f) * 22100f;
+                var worldStepCutoff = UnityEngine.Mathf.Clamp((1f - ((Entity.RelativePlayerDistance2D) / World.ToWorldUnits(2000))), 0f, 1f) * 22100f;
 
                 var audioSource = World.AudioPilotWorldStep[UnityEngine.Random.Range(0, World.AudioPilotWorldStep.Length)];
-                audioSource.GetComponent<AudioLowPassFilter>().cutoffFrequency = worldStepPitch;
+                audioSource.GetComponent<AudioLowPassFilter>().cutoffFrequency = worldStepCutoff;
                 Common.PlaySound(audioSource, worldStepVolume);
                 worldStepCooldown = worldStepDelay;
             }

@@ -9,11 +9,11 @@ public static partial class Extensions
 	/// Returns the first index whose element satisfies the predicate, or -1 when none does or the
 	/// array is empty.
 	/// </summary>
-	public static int IndexOf<T>(this T[] a, Predicate<T> o)
+	public static int IndexOf<T>(this T[] a, Predicate<T> predicate)
 	{
 		for(int i = 0; i < a.Length; i++)
 		{
-			if(o(a[i]))
+			if(predicate(a[i]))
 				return i;
 		}
 		return -1;

@@ -77,10 +77,10 @@ public class LandedMode : AtmosphereMode
                     scanForShip = false;
                     // Turning systems on kills every pilot entity, so pilots must be aboard before
                     // power-up.
-                    World.AllEntities<EntityPilotScript>(delegate (WorldEntity e, EntityPilotScript b)
+                    World.AllEntities<EntityPilotScript>(delegate (WorldEntity e, EntityPilotScript pilot)
                     {
-                        b.Health = 0;
-                        b.Damage(null, 1);
+                        pilot.Health = 0;
+                        pilot.Damage(null, 1);
                     });
                 }
                 else
@@ -151,12 +151,12 @@ public class LandedMode : AtmosphereMode
             if (World.ReturnToMothership())
             {
                 // After a successful return only alien pilots are killed.
-                World.AllEntities<EntityPilotScript>(delegate (WorldEntity e, EntityPilotScript b)
+                World.AllEntities<EntityPilotScript>(delegate (WorldEntity e, EntityPilotScript pilot)
                 {
-                    if (b.PilotType == PilotType.Alien)
+                    if (pilot.PilotType == PilotType.Alien)
                     {
-                        b.Health = 0;
-                        b.Damage(null, 1);
+                        pilot.Health = 0;
+                        pilot.Damage(null, 1);
                     }
                 });
             }
@@ -193,9 +193,9 @@ public class LandedMode : AtmosphereMode
 
             // Only the crashed ship flagged nearest to the player and within range becomes the
             // rescue target.
-            World.AllEntities<EntityCrashedShipScript>(delegate (WorldEntity e, EntityCrashedShipScript b)
+            World.AllEntities<EntityCrashedShipScript>(delegate (WorldEntity e, EntityCrashedShipScript crashedShip)
             {
-                b.RescueTarget = b.NearestPopulatedShipToPlayer && (e.RelativePlayerDistance2D < World.ToWorldUnits(2000));
+                crashedShip.RescueTarget = crashedShip.NearestPopulatedShipToPlayer && (e.RelativePlayerDistance2D < World.ToWorldUnits(2000));
             });
 
             #endregion

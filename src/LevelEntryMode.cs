@@ -51,10 +51,10 @@ public class LevelEntryMode : AtmosphereMode
         }
 
         // Add some random rolls as we come in
-        float a = 0.25f;
+        float maxRoll = 0.25f;
         // Roll jitter grows with speed, scaling the ±0.25 range from half strength at rest to full
         // strength at ShipMaxSpeed.
-        World.InputRoll += UnityEngine.Random.Range(-a, a) * (0.5f + (World.ShipVelocity / World.ShipMaxSpeed * 0.5f));
+        World.InputRoll += UnityEngine.Random.Range(-maxRoll, maxRoll) * (0.5f + (World.ShipVelocity / World.ShipMaxSpeed * 0.5f));
 
         World.InputYaw = World.Inputs.FlightControl.x * 0.2f;
         World.InputPitch = World.Inputs.FlightControl.y * 0.1f;

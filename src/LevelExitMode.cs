@@ -36,7 +36,7 @@ public class LevelExitMode : AtmosphereMode
         Vector3 tForward = World.PlayerContainer.transform.position + World.PlayerContainer.transform.forward;
 
         // True when the ship's up axis points below the horizon, i.e. the craft is upside down.
-        bool tUpward = tUp.y < World.PlayerContainer.transform.position.y;
+        bool upsideDown = tUp.y < World.PlayerContainer.transform.position.y;
 
         float tSideSlope = (World.PlayerContainer.transform.position + World.PlayerContainer.transform.right).y - World.PlayerContainer.transform.position.y;
         float tForwardSlope = tForward.y - World.PlayerContainer.transform.position.y;
@@ -49,7 +49,7 @@ public class LevelExitMode : AtmosphereMode
 
         // Upside down, a level wing line still rolls at 1.5 so the ship always turns itself
         // upright.
-        if (tUpward)
+        if (upsideDown)
         {
             if (tSideSlope > 0.05f)
                 World.InputRoll = -1.5f;

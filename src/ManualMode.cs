@@ -131,7 +131,7 @@ public class ManualMode : AtmosphereMode
             else
             {
                 float yaw = droidCurrentTarget.Entity.RelativePlayerToEntityAngle2D;
-                float pitch2 = droidCurrentTarget.Entity.RelativePlayerToEntityPitchAngle2D;
+                float targetPitch = droidCurrentTarget.Entity.RelativePlayerToEntityPitchAngle2D;
 
                 // The one-degree dead band stops the yaw from flipping between +2 and -2 once the
                 // target is almost straight ahead.
@@ -151,7 +151,7 @@ public class ManualMode : AtmosphereMode
 
                 // The nose is steered toward the target's pitch angle. The ship's own forward
                 // slope caps the attitude at about ±0.3 so the dive or climb never gets too steep.
-                if (pitch2 < -1)
+                if (targetPitch < -1)
                 {
                     if(pitch > -0.3f)
                     {
@@ -162,7 +162,7 @@ public class ManualMode : AtmosphereMode
                         World.InputPitch = 0f;
                     }
                 }
-                else if (pitch2 > 1)
+                else if (targetPitch > 1)
                 {
                     if(pitch < 0.3f)
                     {
@@ -185,7 +185,7 @@ public class ManualMode : AtmosphereMode
                 float angRangeRequired = droidCurrentTarget is EntitySaucerScript ? 4f : 2f;
                 float pitchAngRangeRequired = droidCurrentTarget is EntitySaucerScript ? 4f : 2f;
                 bool enemyVisible = !Physics.Linecast(droidCurrentTarget.Entity.RelativePlayerPosition, droidCurrentTarget.Entity.Position + Vector3.up);
-                if (Mathf.Abs(yaw) < angRangeRequired && Mathf.Abs(pitch2) < pitchAngRangeRequired && enemyVisible)
+                if (Mathf.Abs(yaw) < angRangeRequired && Mathf.Abs(targetPitch) < pitchAngRangeRequired && enemyVisible)
                 {
 
                     World.ShipFireWeapon();

@@ -29,9 +29,9 @@ public class MenuHandler
 
     public void Clear()
     {
-        foreach (var _ in menuObjects)
+        foreach (var menuObject in menuObjects)
         {
-            UnityEngine.Object.Destroy(_.gameObject);
+            UnityEngine.Object.Destroy(menuObject.gameObject);
         }
         menuObjects.Clear();
     }
@@ -56,14 +56,14 @@ public class MenuHandler
             for (var i = 0; i < ActiveMenu.Items.Count; ++i)
             {
                 var item = ActiveMenu.Items[i];
-                var item2 = UnityEngine.Object.Instantiate(World.PrefabMenuItem, Container.transform);
-                var tmp = item2.GetComponent<TextMeshProUGUI>();
-                var rtf = item2.GetComponent<RectTransform>();
+                var itemObject = UnityEngine.Object.Instantiate(World.PrefabMenuItem, Container.transform);
+                var tmp = itemObject.GetComponent<TextMeshProUGUI>();
+                var rtf = itemObject.GetComponent<RectTransform>();
 
                 tmp.text = item.Text;
                 rtf.localPosition = new Vector3(x, y, 0f);
 
-                menuObjects.Add(item2.gameObject);
+                menuObjects.Add(itemObject.gameObject);
                 y -= 20f;
             }
 

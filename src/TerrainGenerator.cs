@@ -122,7 +122,7 @@ public class TerrainGenerator
     /// </summary>
     protected float PerlinNoiseOctaved(float x, float y, int octaves, float initialScale)
     {
-        float catMax = 0;
+        float totalWeight = 0;
         float curOctave = 1;
         float curScale = initialScale;
         float value = 0;
@@ -130,12 +130,12 @@ public class TerrainGenerator
         for (int i = 0; i < octaves; ++i)
         {
             value += Mathf.PerlinNoise(Seed / 16777216f + x / curScale, Seed / 16777216f + y / curScale) * curOctave;
-            catMax += curOctave;
+            totalWeight += curOctave;
             curOctave /= 2;
             curScale /= 2;
         }
 
-        return value / catMax;
+        return value / totalWeight;
     }
 
     /// <summary>
@@ -435,21 +435,21 @@ public class TerrainGenerator
         // generate maze
         var maze = GenerateClassicGridMaze();
 
-        float random;
+        float holeChance;
 
         // Higher levels dig fewer random holes, so their mazes are stricter; level 8 opens 5% of
         // the slots. Levels outside 1 to 8 add no holes.
         switch(World.GameState.CurrentLevel)
         {
-            default: random = 0f; break;
-            case 1: random = 0.6f; break;
-            case 2: random = 0.55f; break;
-            case 3: random = 0.5f; break;
-            case 4: random = 0.4f; break;
-            case 5: random = 0.3f; break;
-            case 6: random = 0.2f; break;
-            case 7: random = 0.1f; break;
-            case 8: random = 0.05f; break;
+            default: holeChance = 0f; break;
+            case 1: holeChance = 0.6f; break;
+            case 2: holeChance = 0.55f; break;
+            case 3: holeChance = 0.5f; break;
+            case 4: holeChance = 0.4f; break;
+            case 5: holeChance = 0.3f; break;
+            case 6: holeChance = 0.2f; break;
+            case 7: holeChance = 0.1f; break;
+            case 8: holeChance = 0.05f; break;
         }
 
         // dig random holes
@@ -457,7 +457,7 @@ public class TerrainGenerator
         {
             for(int x=0; x<16; x++)
             {
-                if(RandomRange(0f, 1f) < random) maze[x, y] = 0f;
+                if(RandomRange(0f, 1f) < holeChance) maze[x, y] = 0f;
             }
         }
 

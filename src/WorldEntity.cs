@@ -550,17 +550,17 @@ public class WorldEntity
         {
             Vector3 entityPosition = Position;
             Vector3 relPlayerPosition = RelativePlayerPosition;
-            // Both pitches use the horizontal distance to the nearest wrapped copy. angle2 is the
-            // elevation of the entity above or below the player. angle3 is the elevation of the
-            // player's forward vector projected to that same distance. Their signed difference is
-            // the pitch the player must turn through.
+            // Both pitches use the horizontal distance to the nearest wrapped copy. entityPitch is
+            // the elevation of the entity above or below the player. forwardPitch is the elevation
+            // of the player's forward vector projected to that same distance. Their signed
+            // difference is the pitch the player must turn through.
             float distance = RelativePlayerDistance2D;
-            Vector3 origin1 = World.PlayerContainer.transform.position;
-            Vector3 target1 = World.PlayerContainer.transform.position + World.PlayerContainer.transform.forward * distance;
-            float angle1 = Mathf.Atan2(distance, target1.y - origin1.y) * Mathf.Rad2Deg;
-            float angle2 = Common.ClampAngle(0f - (Mathf.Atan2(distance, entityPosition.y - relPlayerPosition.y) * Mathf.Rad2Deg - 90f));
-            float angle3 = Common.ClampAngle(0f - (angle1 - 90f));
-            return Common.ClampAnglePosNeg(angle2) - Common.ClampAnglePosNeg(angle3);
+            Vector3 origin = World.PlayerContainer.transform.position;
+            Vector3 target = World.PlayerContainer.transform.position + World.PlayerContainer.transform.forward * distance;
+            float forwardFromVertical = Mathf.Atan2(distance, target.y - origin.y) * Mathf.Rad2Deg;
+            float entityPitch = Common.ClampAngle(0f - (Mathf.Atan2(distance, entityPosition.y - relPlayerPosition.y) * Mathf.Rad2Deg - 90f));
+            float forwardPitch = Common.ClampAngle(0f - (forwardFromVertical - 90f));
+            return Common.ClampAnglePosNeg(entityPitch) - Common.ClampAnglePosNeg(forwardPitch);
         }
     }
 }

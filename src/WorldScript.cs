@@ -1018,10 +1018,10 @@ public class WorldScript : MonoBehaviour
             {
                 // Only empty crashed ships more than 25 units (2D) from the player are eligible,
                 // so an alien never appears right beside the ship.
-                var populated = GetEntityScripts<EntityCrashedShipScript>(cs =>
+                var emptyShips = GetEntityScripts<EntityCrashedShipScript>(cs =>
                     cs.Populated == PilotType.None && cs.Entity.RelativePlayerDistance2D > 25);
-                if (populated.Length > 0)
-                    populated[Random.Range(0, populated.Length)].Populated = PilotType.Alien;
+                if (emptyShips.Length > 0)
+                    emptyShips[Random.Range(0, emptyShips.Length)].Populated = PilotType.Alien;
             }
 
             AlienCreateCooldown = 1.0f;
@@ -2239,27 +2239,27 @@ public class WorldScript : MonoBehaviour
     /// </summary>
     float TerrainContrast(float x, float z, float range)
     {
-        var topLeft = TerrainMain.SampleHeight(new Vector3(x, 0, z));
-        var aboveLeftAbove = TerrainMain.SampleHeight(new Vector3(x - range, 0, z - range));
+        var center = TerrainMain.SampleHeight(new Vector3(x, 0, z));
+        var aboveLeft = TerrainMain.SampleHeight(new Vector3(x - range, 0, z - range));
         var aboveCenter = TerrainMain.SampleHeight(new Vector3(x, 0, z - range));
-        var aboveRightAbove = TerrainMain.SampleHeight(new Vector3(x + range, 0, z - range));
+        var aboveRight = TerrainMain.SampleHeight(new Vector3(x + range, 0, z - range));
         var left = TerrainMain.SampleHeight(new Vector3(x - range, 0, z));
         var right = TerrainMain.SampleHeight(new Vector3(x + range, 0, z));
-        var belowLeftBelow = TerrainMain.SampleHeight(new Vector3(x - range, 0, z + range));
+        var belowLeft = TerrainMain.SampleHeight(new Vector3(x - range, 0, z + range));
         var belowCenter = TerrainMain.SampleHeight(new Vector3(x, 0, z + range));
-        var belowRightBelow =
+        var belowRight =
             TerrainMain.SampleHeight(new Vector3(x + range, 0, z + range));
 
         return Mathf.Max(new float[]
         {
-            Mathf.Abs(topLeft - aboveLeftAbove),
-            Mathf.Abs(topLeft - aboveCenter),
-            Mathf.Abs(topLeft - aboveRightAbove),
-            Mathf.Abs(topLeft - left),
-            Mathf.Abs(topLeft - right),
-            Mathf.Abs(topLeft - belowLeftBelow),
-            Mathf.Abs(topLeft - belowCenter),
-            Mathf.Abs(topLeft - belowRightBelow),
+            Mathf.Abs(center - aboveLeft),
+            Mathf.Abs(center - aboveCenter),
+            Mathf.Abs(center - aboveRight),
+            Mathf.Abs(center - left),
+            Mathf.Abs(center - right),
+            Mathf.Abs(center - belowLeft),
+            Mathf.Abs(center - belowCenter),
+            Mathf.Abs(center - belowRight),
         });
     }
 
@@ -2269,26 +2269,26 @@ public class WorldScript : MonoBehaviour
     /// </summary>
     float TerrainPeakness(float x, float z, float range)
     {
-        var topLeft = TerrainMain.SampleHeight(new Vector3(x, 0, z));
-        var aboveLeftAbove = TerrainMain.SampleHeight(new Vector3(x - range, 0, z - range));
+        var center = TerrainMain.SampleHeight(new Vector3(x, 0, z));
+        var aboveLeft = TerrainMain.SampleHeight(new Vector3(x - range, 0, z - range));
         var aboveCenter = TerrainMain.SampleHeight(new Vector3(x, 0, z - range));
-        var aboveRightAbove = TerrainMain.SampleHeight(new Vector3(x + range, 0, z - range));
+        var aboveRight = TerrainMain.SampleHeight(new Vector3(x + range, 0, z - range));
         var left = TerrainMain.SampleHeight(new Vector3(x - range, 0, z));
         var right = TerrainMain.SampleHeight(new Vector3(x + range, 0, z));
-        var belowLeftBelow = TerrainMain.SampleHeight(new Vector3(x - range, 0, z + range));
+        var belowLeft = TerrainMain.SampleHeight(new Vector3(x - range, 0, z + range));
         var belowCenter = TerrainMain.SampleHeight(new Vector3(x, 0, z + range));
-        var belowRightBelow =
+        var belowRight =
             TerrainMain.SampleHeight(new Vector3(x + range, 0, z + range));
 
         return (
-                   (topLeft - aboveLeftAbove) +
-                   (topLeft - aboveCenter) +
-                   (topLeft - aboveRightAbove) +
-                   (topLeft - left) +
-                   (topLeft - right) +
-                   (topLeft - belowLeftBelow) +
-                   (topLeft - belowCenter) +
-                   (topLeft - belowRightBelow)
+                   (center - aboveLeft) +
+                   (center - aboveCenter) +
+                   (center - aboveRight) +
+                   (center - left) +
+                   (center - right) +
+                   (center - belowLeft) +
+                   (center - belowCenter) +
+                   (center - belowRight)
                ) / 8.0f;
     }
 

@@ -400,8 +400,7 @@ public class ConsoleScript
                         break;
                     }
 
-                    bool rm = args[0] == "on";
-                    World.DebugRadarMapFullGroup.gameObject.SetActive(rm);
+                    World.DebugRadarMapFullGroup.gameObject.SetActive(args[0] == "on");
                     break;
 
                 case "altfade":
@@ -411,8 +410,7 @@ public class ConsoleScript
                         break;
                     }
 
-                    bool af = args[0] == "on";
-                    World.EnableAltitudeFade = af;
+                    World.EnableAltitudeFade = args[0] == "on";
                     break;
 
                 case "fog":
@@ -422,8 +420,7 @@ public class ConsoleScript
                         break;
                     }
 
-                    bool f = args[0] == "on";
-                    World.EnableFog = f;
+                    World.EnableFog = args[0] == "on";
                     break;
 
                 case "spdlimit":
@@ -433,8 +430,7 @@ public class ConsoleScript
                         break;
                     }
 
-                    bool sl = args[0] == "on";
-                    World.EnableShipSpeedLimits = sl;
+                    World.EnableShipSpeedLimits = args[0] == "on";
                     break;
 
                 case "tcol":
@@ -444,8 +440,7 @@ public class ConsoleScript
                         break;
                     }
 
-                    bool tc = args[0] == "on";
-                    World.EnableTerrainCollision = tc;
+                    World.EnableTerrainCollision = args[0] == "on";
                     break;
 
                 case "tpe":
@@ -517,8 +512,7 @@ public class ConsoleScript
                         PrintConsole("<color=red>Usage:</color> droid (on/off)");
                         break;
                     }
-                    bool droidMode = args[0] == "on";
-                    World.GameState.DroidMode = droidMode;
+                    World.GameState.DroidMode = args[0] == "on";
                     // Produces a letter, digit, letter, digit name: 65 is 'A', so 0..25 maps to
                     // A..Z. An example result is "K3Q7". A new name is drawn even when turning
                     // droid mode off.

@@ -124,7 +124,6 @@ public class GameCompleteMode : Mode
                 if (World.GameHighScores.IsHighScore(World.GameState.Score))
                 {
                     int playerScore = World.GameState.Score;
-                    int highScoreLevel = World.GameState.RankingLevel;
                     World.GameState.Clear();
                     // Score is read before Clear wipes the game state; level 100 is passed for a
                     // completed game.

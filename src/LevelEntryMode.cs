@@ -36,7 +36,7 @@ public class LevelEntryMode : AtmosphereMode
     {
         base.Process();
 
-        World.CockpitViewExternalOverlay.GetComponent<Renderer>().material.color = new Color(World.SkyColor.r, World.SkyColor.g, World.SkyColor.b, Mathf.Clamp(0.65f, 0f, 1f));
+        World.CockpitViewExternalOverlay.GetComponent<Renderer>().material.color = new Color(World.SkyColor.r, World.SkyColor.g, World.SkyColor.b, 0.65f);
 
         World.InputVelocityEnabled = true;
         // Recomputed every frame so the ship slows as it descends.

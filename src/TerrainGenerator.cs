@@ -245,15 +245,12 @@ public class TerrainGenerator
     /// </summary>
     private MazeCell[,] BuildMaze(int width, int height)
     {
-        int MazeWidth = width;
-        int MazeHeight = height;
-
         // setup maze base
-        MazeCell[,] grid = new MazeCell[MazeWidth, MazeHeight];
+        MazeCell[,] grid = new MazeCell[width, height];
 
-        for(int y=0; y<MazeHeight; y++)
+        for(int y=0; y<height; y++)
         {
-            for(int x=0; x<MazeWidth; x++)
+            for(int x=0; x<width; x++)
             {
                 grid[x, y] = new MazeCell();
                 grid[x, y].Passage = false;
@@ -265,8 +262,8 @@ public class TerrainGenerator
         // choose random entry point
         var walls = new List<MazeWallRef>();
         // width and height must be positive, or the modulo throws.
-        int sx = random.Next() % MazeWidth;
-        int sy = random.Next() % MazeHeight;
+        int sx = random.Next() % width;
+        int sy = random.Next() % height;
 
         // mark entry point as user-reachable
         grid[sx, sy].Passage = true;
@@ -286,8 +283,8 @@ public class TerrainGenerator
             walls.RemoveAt(wi);
 
             // calculate other side of wall
-            int tx = Wrap(wall.X + (wall.Wall == MazeWall.West ? -1 : (wall.Wall == MazeWall.East ? 1 : 0)), MazeWidth);
-            int ty = Wrap(wall.Y + (wall.Wall == MazeWall.North ? -1 : (wall.Wall == MazeWall.South ? 1 : 0)), MazeHeight);
+            int tx = Wrap(wall.X + (wall.Wall == MazeWall.West ? -1 : (wall.Wall == MazeWall.East ? 1 : 0)), width);
+            int ty = Wrap(wall.Y + (wall.Wall == MazeWall.North ? -1 : (wall.Wall == MazeWall.South ? 1 : 0)), height);
 
             // skip if already visited
             if (grid[tx, ty].Visited) continue;
@@ -495,8 +492,6 @@ public class TerrainGenerator
             }
         }
 
-        grid[0, 0] = grid[0, 0];
-
         for(int y=0; y<CellSize; y++)
         {
             for(int x=0; x<CellSize; x++)
@@ -582,8 +577,7 @@ public class TerrainGenerator
 
         // The random term is subtracted, so a positive variation range lowers terrain below the
         // average of the corners.
-        var cur = (grid[x1, y1] + grid[x2, y1] + grid[x1, y2] + grid[x2, y2]) / 4 - RandomRange(variationMin, variationMax) * range;
-        grid[x1 + w2, y1 + h2] = cur;
+        grid[x1 + w2, y1 + h2] = (grid[x1, y1] + grid[x2, y1] + grid[x1, y2] + grid[x2, y2]) / 4 - RandomRange(variationMin, variationMax) * range;
 
         if (grid[x1 + w2, y1] == 0) grid[x1 + w2, y1] = (grid[x1, y1] + grid[x2, y1]) / 2 - RandomRange(variationMin, variationMax) * range;
         if (grid[x1 + w2, y2] == 0) grid[x1 + w2, y2] = (grid[x1, y2] + grid[x2, y2]) / 2 - RandomRange(variationMin, variationMax) * range;
@@ -751,7 +745,6 @@ public class TerrainGenerator
 
         foreach(var inst in terrainInstances)
         {
-            var collider = inst.GetComponent<TerrainCollider>();
             var terrain = inst.GetComponent<Terrain>();
 
             if(terrain.terrainData != null &&
@@ -767,7 +760,7 @@ public class TerrainGenerator
         // Must run before BuildTerrainData, because it clears the cached terrainData.
         DestroyTerrain(terrainInstances);
 
-        var data = BuildTerrainData();
+        BuildTerrainData();
 
         foreach(var inst in terrainInstances)
         {

@@ -107,7 +107,7 @@ public class TitleMode : NonAtmosphereMode {
         World.InputVelocityEnabled = false;
 
         // The sun angle is set on every frame so the title scene is always lit the same way.
-        World.SunLight.transform.localRotation = Quaternion.Euler(new Vector3(45, 0, 0)); ;
+        World.SunLight.transform.localRotation = Quaternion.Euler(new Vector3(45, 0, 0));
 
         menu.Process();
     }

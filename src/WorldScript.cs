@@ -1156,9 +1156,6 @@ public class WorldScript : MonoBehaviour
         if (Inputs.DebugScreenshot.PressedThisFrame)
             TakeScreenshot = true;
 
-        // This is unused below.
-        var controlsEnabled = ActiveMode.AllowSoundLoops;
-
         // This restores the rotation saved before last frame's jitter was applied, so jitter never
         // builds up in the ship's heading. A saved angle of exactly (0,0,0) stands for "nothing
         // saved" and is not restored.
@@ -1267,7 +1264,7 @@ public class WorldScript : MonoBehaviour
 
             // Map marker scale is ±80 for the ±100 world, and its rotation follows the ship
             // heading.
-            RadarMapPlayerMarker.transform.localPosition = RadarMapPlayerMarker.transform.localPosition =
+            RadarMapPlayerMarker.transform.localPosition =
                 new Vector3(PlayerPosition.x / 100f * 80f, PlayerPosition.z / 100f * 80f, -1);
             RadarMapPlayerMarker.transform.localRotation =
                 Quaternion.Euler(new Vector3(0, 0, -PlayerContainer.transform.rotation.eulerAngles.y));
@@ -1794,7 +1791,6 @@ public class WorldScript : MonoBehaviour
         NearestSaucerRange = float.MaxValue;
         NearestSaucer = null;
         NearestPopulatedShip = null;
-        var pilotShipCount = 0;
         // Nearest values are reset each frame. A value of float.MaxValue means nothing was found
         // and turns the range readout and tones off.
         foreach (WorldEntity entity in Entities)
@@ -1802,7 +1798,6 @@ public class WorldScript : MonoBehaviour
             {
                 if (!entity.IsDestroyed())
                 {
-                    pilotShipCount++;
                     var crashedShip = ((EntityCrashedShipScript) entity.Behaviour);
                     crashedShip.NearestPopulatedShipToPlayer = false;
                     if (crashedShip.Populated != PilotType.None)
@@ -2204,15 +2199,15 @@ public class WorldScript : MonoBehaviour
         WorldMothershipArriving = false;
         WorldMothershipAvailable = false;
 
-        Debug.Log(string.Format("Spawning turrets"));
+        Debug.Log("Spawning turrets");
         for (var i = 0; i < WorldTurretKeepCount; i++)
             PlaceNewTurret(false);
 
-        Debug.Log(string.Format("Spawning populated crashed ships"));
+        Debug.Log("Spawning populated crashed ships");
         for (var i = 0; i < WorldPilotKeepCount; i++)
             PlaceNewCrashedShip(false, PilotType.Pilot);
 
-        Debug.Log(string.Format("Spawning empty crashed ships"));
+        Debug.Log("Spawning empty crashed ships");
         // Empty crashed ships are half as many as populated ones: 4 against 8.
         for (var i = 0; i < WorldPilotKeepCount / 2; i++)
             PlaceNewCrashedShip(false, PilotType.None);

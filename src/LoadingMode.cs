@@ -7,7 +7,6 @@ using UnityEngine;
 /// </summary>
 public class LoadingMode : NonAtmosphereMode 
 {
-	// PROPERTY: AllowPauseMenu
 	public override bool AllowPauseMenu
 	{
 		// Pausing is disabled so the loading sequence cannot be interrupted partway.
@@ -17,7 +16,6 @@ public class LoadingMode : NonAtmosphereMode
 		}
 	}
 
-	// PROPERTY: AllowConsole
 	public override bool AllowConsole
 	{
 		// The console is disabled for the whole loading sequence.
